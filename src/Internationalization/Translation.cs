@@ -3,9 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Observable;
-using SolmeVik.ZenvaNex.DVD.Setup.Library.Ini;
-using SolmeVik.ZenvaNex.DVD.Setup.Library.Ini.Model;
-using SolmeVik.ZenvaNex.DVD.Setup.Library.Extensions;
+using IniParser;
+using IniParser.Model;
 
 #pragma warning disable 1591
 namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization

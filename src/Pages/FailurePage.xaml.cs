@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Constants;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Dialogs;
-using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
+using static SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils;
 
@@ -95,10 +96,14 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
             SetButtonVisibility(EButtonType.Quit, false);
             SetButtonText(EButtonType.Next, Strings.Finished);
             SetButtonImage(EButtonType.Next, "CancelIcon");
+
+            TextPageTitle.Text = Strings.Failure;
+            TextBlockLinkToLogFolder.Text = Strings.OpenLogFiles;
         }
 
         private void TextBlockLinkToLogFolder_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            Process.Start(LogUtils.LogFolder);
         }
     }
 }

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Constants;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Dialogs;
-using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
+using static SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils;
 

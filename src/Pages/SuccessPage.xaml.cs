@@ -1,7 +1,7 @@
 using System.Windows;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Constants;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Dialogs;
-using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
+using static SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
 
 namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Constants;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Dialogs;
-using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
+using static SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils;
 
@@ -177,6 +177,13 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
 
             SetButtonText(EButtonType.Next, Strings.Install);
             SetButtonImage(EButtonType.Next, "RestrictionShieldIcon");
+
+            TextBlockInstallableRequiredSpace.Text = Strings.RequiredSpace;
+            TextBlockInstallableAvailableSpace.Text = Strings.AvailableSpace;
+            TextBlockInstallTitle.Text = Strings.Program;
+            TextBlockInstallRequiredSpace.Text = Setup.Configuration.Values.RequiredSpace.TotalAsString;
+            TextBlockMessageHintInstall.Text = Strings.ReviewSettingsAndClickInstall;
+            TextBlockNoticeNotEnoughDiscSpace.Text = Strings.NotEnoughDiscSpaceNotice;
 
             // Runs after the button setup, so the enabled state it sets on Next is not overwritten
             // by InitializeButtonConfiguration.

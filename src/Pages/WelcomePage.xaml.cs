@@ -3,8 +3,6 @@ using System.Linq;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Constants;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Dialogs;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization;
-using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Media;
-using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Messages;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils;
 
@@ -29,6 +27,8 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
 
     void WelcomePage_Loaded(object sender, System.Windows.RoutedEventArgs e)
     {
+      ComboBoxLanguageSelection.ItemsSource = Session.Current.Languages.Values;
+
       // Restores the language already held in the session so returning to this page keeps the
       // user's choice; matching is by two-letter code, so an equal but different Language instance
       // still selects.
@@ -78,6 +78,8 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
       // greyed out rather than missing.
       SetButtonVisibility(EButtonType.Next, true);
       SetButtonVisibility(EButtonType.Previous, false);
+
+      TextBlockLanguageSelection.Text = Translation.Strings.Tongue;
       
       OnPropertyChanged("");
     }

@@ -11,9 +11,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
     using SolmeVik.ZenvaNex.DVD.Setup.Library.CustomActions;
     using SolmeVik.ZenvaNex.DVD.Setup.Library.Models;
     using SolmeVik.ZenvaNex.DVD.Setup.Library.Setup;
-    using SolmeVik.ZenvaNex.DVD.Setup.Library.Utils;
-    using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization.Translation;
-    using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup.Events;
+    using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization;
     using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils;
 
     class Patcher

@@ -172,9 +172,9 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 				// arguments stay intact: "C:\x\InstallMain.exe /uninstall" becomes
 				// "C:\x\<launcher> /uninstall". A missing value is written back as an empty
 				// string.
-				var val = reg?.GetValue("QuietUninstallString")?.ToString()?.Replace("\\InstallMain.exe", "\\" + Constants.EFile.InstallerLauncher);
+				var val = reg?.GetValue("QuietUninstallString")?.ToString()?.Replace("\\InstallMain.exe", "\\" + Library.Constants.EFile.InstallerLauncher);
 				reg?.SetValue("QuietUninstallString", val ?? string.Empty);
-				val = reg?.GetValue("UninstallString")?.ToString()?.Replace("\\InstallMain.exe", "\\" + Constants.EFile.InstallerLauncher);
+				val = reg?.GetValue("UninstallString")?.ToString()?.Replace("\\InstallMain.exe", "\\" + Library.Constants.EFile.InstallerLauncher);
 				reg?.SetValue("UninstallString", val ?? string.Empty);
 				
 				// Reaching this point returns true whenever a bundle id was found, including when
@@ -550,7 +550,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 		/// Gets the product install session key.
 		/// </summary>
 		/// <returns>System.String.</returns>
-		private static string GetProductInstallSessionKey()
+		internal static string GetProductInstallSessionKey()
 		{
 			try
 			{
@@ -615,7 +615,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 		/// Gets the product key.
 		/// </summary>
 		/// <returns>System.String.</returns>
-		private static string GetProductKey()
+		internal static string GetProductKey()
 		{
 			try
 			{

@@ -1,0 +1,8 @@
+namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Constants
+{
+    public enum EActionMode
+    {
+        None,
+        Install
+    }
+}
