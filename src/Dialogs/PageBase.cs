@@ -103,7 +103,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Dialogs
         protected void SetButtonImage(EButtonType buttonType, string resourceKey)
         {
             var button = this.GetButton(buttonType);
-            ((Image)this.GetButtonContent(buttonType).Children[0]).Source = resourceKey == null ? null : button.TryFindResource(resourceKey) as ImageSource;
+            ((Image)((StackPanel)button.Content).Children[0]).Source = resourceKey == null ? null : button.TryFindResource(resourceKey) as ImageSource;
         }
 
         protected void SetButtonEnabled(EButtonType buttonType, bool enabled)
