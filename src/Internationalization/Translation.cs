@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using SolmeVik.ZenvaNex.DVD.Setup.Patcher.Observable;
 using IniParser;
 using IniParser.Model;
@@ -614,7 +615,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization
         private void UpdateStrings()
         {
             var dp = new FileIniDataParser();
-            IniData data = dp.ReadFile(this.Language.File);
+            IniData data = dp.ReadFile(this.Language.File, Encoding.UTF8);
             // Only string-typed public instance properties qualify, which keeps Language out of
             // reach of the file.
             PropertyInfo[] properties = this.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.PropertyType == typeof(String)).ToArray();
