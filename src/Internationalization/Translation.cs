@@ -543,6 +543,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization
             this.Install = "Install";
             this.InstallPath = "Install path: ";
             this.InstallFile = "File: ";
+            this.InstallData = "Data: ";
             this.Installation = "Installation";
             this.InstallLocalWelcomeText = "Please select the desired locations for the features of your installation.";
             this.InstallingPreRequisites = "Verifying and installing required pre-requisites (.NET 3.5, .NET 4.5.2, VC_REDIST 2015 X86). Please wait, this can take a while...";

@@ -80,9 +80,12 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
 
         private void Patcher_Completed(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // The patch number is recorded, and the configuration updated, before Success is
-            // checked, so both happen even when the patch failed.
-            RegUtils.SetPatchNumber(Setup.Configuration.Values.Common.PatchNumber);
+            // The patch number is recorded only when the patch succeeded; the configuration is
+            // updated either way.
+            if (patcher.Success)
+            {
+                RegUtils.SetPatchNumber(Setup.Configuration.Values.Common.PatchNumber);
+            }
 
             LogUtils.LogInfo("Patching completed...");
             LogUtils.LogInfo("Updating configuration...");

@@ -149,13 +149,13 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup {
             oInfo.AddValue("requiredSpace", this.requiredSpace);
         }
 
-        private bool Exists() {
-            return File.Exists(Path.Combine(Session.Current.ApplicationFolder, "settings.ini"));
+        private bool Exists(string customFile = null) {
+            return File.Exists(Path.Combine(Session.Current.ApplicationFolder, string.IsNullOrEmpty(customFile) ? "settings.ini" : customFile));
         }
 
         private void Load(string customPath = null, string customFile = null) {
             if (string.IsNullOrEmpty(customPath)) {
-                if (this.Exists()) {
+                if (this.Exists(customFile)) {
                     this.IniData = this.IniParser.ReadFile(Path.Combine(Session.Current.ApplicationFolder, string.IsNullOrEmpty(customFile) ? "settings.ini" : customFile));
                     this.common = new ConfigurationCommon(this);
                     this.requiredSpace = new ConfigurationRequiredSpace(this);
@@ -371,7 +371,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup {
                         bytes = Convert.ToInt32(bytesMatch.Value);
                     }
 
-                    var unitRegex = new Regex("(bb|kb|mb|gb|tb*)");
+                    var unitRegex = new Regex("(bb|kb|mb|gb|tb|b)");
                     var unitMatch = unitRegex.Match(value);
                     if (unitMatch.Success) {
                         unit = unitMatch.Value;
@@ -380,6 +380,9 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup {
                     return true;
                 }
                 catch (ArgumentException) {
+                    return false;
+                }
+                catch (OverflowException) {
                     return false;
                 }
             }

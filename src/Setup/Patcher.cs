@@ -54,8 +54,13 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
 
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Success depends only on the collected Errors, not on e.Error, so an exception thrown
-            // by a Run subscriber does not by itself make it false.
+            // An exception that ended the worker, e.g. from the anti-tamper marks or a Run
+            // subscriber, counts as an error too.
+            if (e.Error != null)
+            {
+                this.Errors.Add(e.Error);
+            }
+
             this.Success = !this.Errors.Any();
 
             if (this.Completed != null)
@@ -144,13 +149,16 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
             if (processed)
             {
                 string sourcePath = PathUtils.Combine(new string[] { Session.Current.ApplicationFolder, "Patch", progressText });
-                string[] files = Directory.GetFiles(sourcePath, "*.*", SearchOption.AllDirectories);
                 // In network-to-client mode the backup goes under the install folder rather than
                 // the target, because the target there is the patch folder itself.
                 string backupPath = PathUtils.Combine(new string[] { Session.Current.InstallMode == Library.Constants.EInstallMode.NetworkToClient ? Session.Current.InstallFolder : targetPath, "Backup", progressText, Configuration.Values.Common.PatchNumber.ToString() });
 
                 try
                 {
+                    // A missing patch source folder is an error of this kind alone; the other
+                    // kinds still run.
+                    string[] files = Directory.GetFiles(sourcePath, "*.*", SearchOption.AllDirectories);
+
                     if (installableType == Library.Constants.EInstallables.PatchProgram)
                     {
                         if (!Directory.Exists(backupPath))
@@ -198,8 +206,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
                         LogUtils.LogInfo(Session.Current.InstallData.Message);
 
                         // A failure on a single file is shown to the user and logged, then the
-                        // loop moves on; it is not added to Errors and so does not make Success
-                        // false.
+                        // loop moves on; it is added to Errors and so makes Success false.
                         try
                         {
                             if (File.Exists(targetFile))
@@ -227,6 +234,8 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
                                             File.Delete(backupFullName);
                                         }
 
+                                        Directory.CreateDirectory(Path.GetDirectoryName(backupFullName));
+
                                         // The replaced program file is moved, not copied, so the
                                         // following copy finds no file in the way; if the move
                                         // fails the copy below overwrites the file and no backup
@@ -241,6 +250,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
                             }
 
                             LogUtils.LogInfo(string.Format("Copying {0} to {1}", Path.GetFileName(file), targetFile));
+                            Directory.CreateDirectory(Path.GetDirectoryName(targetFile));
                             File.Copy(file, targetFile, true);
 
                             // The copy keeps the source attributes, so a read-only file from the
@@ -297,6 +307,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
                         }
                         catch (Exception ex)
                         {
+                            this.Errors.Add(ex);
                             this.backgroundWorker.ReportProgress(1, string.Format("Could not copy file {0}. Trying next action...", Path.GetFileName(file)));
                             LogUtils.LogInfo(string.Format("Could not copy file {0}.", Path.GetFileName(file)));
                             LogUtils.LogInfo(string.Format("{0}\r\n\r\n{1}", ex.Message, ex.StackTrace));

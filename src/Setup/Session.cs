@@ -915,8 +915,9 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogUtils.LogInfo(string.Format("{0}\r\n\r\n{1}", ex.Message, ex.StackTrace));
             }
 
             return false;
@@ -1148,7 +1149,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
 
                 }
 
-                SelectedLanguage = Languages.Values.FirstOrDefault(p => p.TwoLetterIsoCode == SelectedLanguage.TwoLetterIsoCode);
+                SelectedLanguage = Languages.Values.FirstOrDefault(p => p.TwoLetterIsoCode == SelectedLanguage.TwoLetterIsoCode) ?? Languages.FirstOrDefault(p => p.Key == "en").Value;
                 Strings.SetLanguage(SelectedLanguage);
             }
             else

@@ -112,8 +112,10 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
             foreach (FileInfo file in directoryInfo.GetFiles())
                 file.Delete();
 
+            // A nested folder listed after its parent is already gone with it.
             foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories("*", (recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)))
-                subDirectory.Delete(true);
+                if (Directory.Exists(subDirectory.FullName))
+                    subDirectory.Delete(true);
         }
 
         /// <summary>
@@ -467,8 +469,9 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
             FileSystemAccessRule fsAccessRule = everyone ? new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow) :
                 new FileSystemAccessRule(Environment.UserDomainName + @"\" + Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow);
 
-            // Add the FileSystemAccessRule to the security settings. 
+            // Add the FileSystemAccessRule to the security settings and apply them to the folder.
             dSecurity.AddAccessRule(fsAccessRule);
+            Directory.SetAccessControl(directory, dSecurity);
         }
 
         public static bool ValidateInstallFolder(string installFolder, bool checkExistence, bool allowRootFolders,

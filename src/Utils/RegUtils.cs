@@ -410,7 +410,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 		{
 			try
 			{
-				return GetProductValue("Version", PatcherConfiguration.Values.Common.Title)?.ToString() ?? PatcherConfiguration.Values.Common.Title;
+				return GetProductValue("Title", PatcherConfiguration.Values.Common.Title)?.ToString() ?? PatcherConfiguration.Values.Common.Title;
 			}
 			catch
 			{
@@ -483,9 +483,9 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
             try
             {
 				var isDataInstalled = GetProductValue("IsDataInstalled", PatcherSession.Current.IsInstallWithData); 
-				// Only a DWORD equal to 1 counts as installed; a string "1" fails the cast and
-				// gives false.
-				return isDataInstalled != null && (int)isDataInstalled == 1 ;
+				// Only a DWORD equal to 1 counts as installed, or the session's flag when the value
+				// is missing; a string "1" fails the cast and gives false.
+				return isDataInstalled != null && ((isDataInstalled as bool?) ?? (int)isDataInstalled == 1);
             }
             catch
             {
@@ -501,8 +501,8 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
         {
             try
             {
-				var isMediaInstalled = GetProductValue("IsMediaInstalled", PatcherSession.Current.IsInstallWithData);
-				return isMediaInstalled != null && (int)isMediaInstalled == 1;
+				var isMediaInstalled = GetProductValue("IsMediaInstalled", PatcherSession.Current.IsInstallWithMedia);
+				return isMediaInstalled != null && ((isMediaInstalled as bool?) ?? (int)isMediaInstalled == 1);
             }
             catch
             {
@@ -529,7 +529,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 			try
 			{
 				var isProgramInstalled = GetProductValue("IsProgramInstalled", PatcherSession.Current.IsInstallWithProgram);
-				return isProgramInstalled != null && (int)isProgramInstalled == 1;
+				return isProgramInstalled != null && ((isProgramInstalled as bool?) ?? (int)isProgramInstalled == 1);
 			}
 			catch
 			{
@@ -587,7 +587,10 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 				}
 				else
 				{
-					val = Registry.LocalMachine.OpenSubKey(productKey)?.GetValue(name, defaultValue);
+					using (var key = Registry.LocalMachine.OpenSubKey(productKey))
+					{
+						val = key?.GetValue(name, defaultValue);
+					}
 				}
 
 				if (val == null)
@@ -652,7 +655,10 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 				}
 				else
 				{
-					val = Registry.LocalMachine.OpenSubKey(productKey)?.GetValue(name, defaultValue);
+					using (var key = Registry.LocalMachine.OpenSubKey(productKey))
+					{
+						val = key?.GetValue(name, defaultValue);
+					}
 				}
 
 				if (val == null)
@@ -686,7 +692,10 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
             {
                 var productKey = GetProductKey();
                 // Writing requires the product key to already exist; it is never created here.
-                Registry.LocalMachine.OpenSubKey(productKey, true)?.SetValue(name, value);
+                using (var key = Registry.LocalMachine.OpenSubKey(productKey, true))
+                {
+                    key?.SetValue(name, value);
+                }
             }
             catch (Exception)
 			{

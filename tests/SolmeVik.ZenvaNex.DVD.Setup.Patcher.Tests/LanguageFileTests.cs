@@ -25,5 +25,16 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Tests
             Assert.All(keys, k => Assert.Empty(k.Except(texts)));
             Assert.Equal(keys[0], keys[1]);
         }
+
+        /// <summary>
+        /// The defaults are the only fallback for a text that the chosen language file leaves out.
+        /// </summary>
+        [Fact]
+        public void Defaults_GiveEveryTextAValue()
+        {
+            var texts = typeof(Translation).GetProperties().Where(p => p.PropertyType == typeof(string));
+
+            Assert.All(texts, p => Assert.False(string.IsNullOrEmpty((string)p.GetValue(Translation.Strings)), p.Name));
+        }
     }
 }

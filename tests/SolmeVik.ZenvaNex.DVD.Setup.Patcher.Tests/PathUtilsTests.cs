@@ -68,6 +68,12 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Tests
 
             Assert.True(Directory.Exists(folder));
             Assert.Empty(Directory.GetFileSystemEntries(folder));
+
+            this.CreateFile(Path.Combine("folder", "sub", "deep", "c.txt"), "c");
+
+            PathUtils.DeleteDirectory(folder, true);
+
+            Assert.Empty(Directory.GetFileSystemEntries(folder));
         }
 
         [Fact]
