@@ -207,30 +207,29 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
             CustomActionUtils.GetDriveFromFolder(Session.Current.InstallFolderData);
             CustomActionUtils.GetDriveFromFolder(Session.Current.InstallFolderMedia);
 
-            Dictionary<string, long> requiredDiscSpace;
-            Dictionary<string, long> availableDiscSpace;
-            Dictionary<string, long> installableDiscSpace;
-            Dictionary<string, bool> mustCheckUpdateDiscSpace;
-            Dictionary<string, bool> mustCheckCompleteDiscSpace;
+            Dictionary<string, long> freeDiscSpace;
+            Dictionary<string, long> totalDiscSpace;
+            Dictionary<string, long> availDiscSpace;
+            Dictionary<string, bool> validDiscSpace;
+            Dictionary<string, bool> installDiscSpace;
 
             // Fills all five dictionaries; the lines below read only the "total" key from them, so
             // each must contain it or the indexer throws KeyNotFoundException.
-            hasEnoughDiscSpace = PathUtils.CheckInstallFolderDiscSpace(Session.Current, Setup.Configuration.Values, out requiredDiscSpace, out availableDiscSpace, out installableDiscSpace, out mustCheckUpdateDiscSpace, out mustCheckCompleteDiscSpace);
+            hasEnoughDiscSpace = PathUtils.CheckInstallFolderDiscSpace(Session.Current, Setup.Configuration.Values, out freeDiscSpace, out totalDiscSpace, out availDiscSpace, out validDiscSpace, out installDiscSpace);
 
-            // Produces text such as "1.2 GB of 40 GB", with the required size first and the free
-            // space second.
-            AvailableSpaceProgram = string.Format("{0} {1} {2}", GeneralUtils.FormatBytes(requiredDiscSpace["total"]), Strings.Of, GeneralUtils.FormatBytes(availableDiscSpace["total"]));
+            // Produces text such as "1.2 GB of 40 GB", with the drive's free space first and its
+            // total size second.
+            AvailableSpaceProgram = string.Format("{0} {1} {2}", GeneralUtils.FormatBytes(freeDiscSpace["total"]), Strings.Of, GeneralUtils.FormatBytes(totalDiscSpace["total"]));
 
             // Install stays disabled while there is not enough space, so the user can only go back
             // or quit.
             SetButtonEnabled(EButtonType.Next, hasEnoughDiscSpace);
 
-            // When the complete check is off, the space text is replaced by the not-installed
-            // string in grey; otherwise it is coloured green or red according to the update check
-            // result.
-            if (mustCheckCompleteDiscSpace["total"])
+            // When the install flag is off, the space text is replaced by the not-installed
+            // string in grey; otherwise it is coloured green or red according to the valid flag.
+            if (installDiscSpace["total"])
             {
-                AvailableSpaceProgramForeground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(mustCheckUpdateDiscSpace["total"] ? "#009900" : "#990000"));
+                AvailableSpaceProgramForeground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(validDiscSpace["total"] ? "#009900" : "#990000"));
                 AvailableSpaceProgramCheck = true;
             }
             else
