@@ -25,10 +25,10 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
 
 
         /// <summary>
-        /// buttonButtonCommand is replayed as a button click when the page loads, so the command
+        /// buttonCommand is replayed as a button click when the page loads, so the command
         /// runs before patching starts.
         /// </summary>
-        public ProgressPage(IMainWindowController mainWindowController, string buttonButtonCommand)
+        public ProgressPage(IMainWindowController mainWindowController, string buttonCommand)
             : base(mainWindowController, "Progress")
         {
             InitializeComponent();
@@ -40,7 +40,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
             patcher.Completed += Patcher_Completed;
             patcher.ProgressChanged += Patcher_ProgressChanged;
 
-            ButtonCommand = buttonButtonCommand;
+            ButtonCommand = buttonCommand;
 
             Loaded += ProgressPage_Loaded;
             Unloaded += ProgressPage_Unloaded;
