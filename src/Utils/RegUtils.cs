@@ -147,11 +147,11 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 		/// <summary>
 		/// Changes the uninstall exe file in registry for bundle.
 		/// </summary>
-		/// <param name="bundleUpgradCode">The bundle upgrad code.</param>
+		/// <param name="bundleUpgradeCode">The bundle upgrade code.</param>
 		/// <returns><c>true</c> if the bundle was found, <c>false</c> otherwise.</returns>
-		public static bool ChangeUninstallExeFileInRegistryForBundle(string bundleUpgradCode)
+		public static bool ChangeUninstallExeFileInRegistryForBundle(string bundleUpgradeCode)
 		{
-			string bundleId = GetBundleId(bundleUpgradCode);
+			string bundleId = GetBundleId(bundleUpgradeCode);
 			if (string.IsNullOrEmpty(bundleId))
 				return false;
 
@@ -194,11 +194,11 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 		/// <summary>
 		/// Gets the bundle cache path.
 		/// </summary>
-		/// <param name="bundleUpgradCode">The bundle upgrade code.</param>
+		/// <param name="bundleUpgradeCode">The bundle upgrade code.</param>
 		/// <returns>System.String.</returns>
-		public static string GetBundleCachePath(string bundleUpgradCode)
+		public static string GetBundleCachePath(string bundleUpgradeCode)
 		{
-			string bundleId = GetBundleId(bundleUpgradCode);
+			string bundleId = GetBundleId(bundleUpgradeCode);
 			if (string.IsNullOrEmpty(bundleId))
 				return null;
 
