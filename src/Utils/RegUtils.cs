@@ -118,7 +118,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 							propVal = prop[0].Replace("{", "").Replace("}", "").Replace("-", "");
 							// The bundle id is the subkey's own name, taken as the last segment of
 							// its full registry path.
-							bundle = regSub.Name.Split(char.Parse("\\")).Last();
+							bundle = regSub.Name.Split('\\').Last();
 						}
 						// The subkey is closed before the comparison so that the early return does
 						// not leave it open.
@@ -429,7 +429,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 				var val = GetProductValue("Version", PatcherConfiguration.Values.Common.Version.ToString())?.ToString();
                 // A value that is not a valid version string throws inside this try and yields
                 // null rather than the configured version.
-                return val != null ? new Version(val.ToString() ) : PatcherConfiguration.Values.Common.Version;
+                return val != null ? new Version(val) : PatcherConfiguration.Values.Common.Version;
             }
             catch
             {
@@ -447,7 +447,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
             {
 				var val = GetProductValue("Patch", "-1")?.ToString();
                 // Missing or non-numeric values both give -1, meaning no patch recorded.
-                return val != null ? int.Parse(val.ToString()) : -1;
+                return val != null ? int.Parse(val) : -1;
             }
             catch
             {
@@ -599,14 +599,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 					return defaultValue;
 				}
 
-				try
-				{
-					return val;
-				}
-				catch
-				{
-					return null;
-				}
+				return val;
 			}
 			catch
 			{
@@ -666,14 +659,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 					return defaultValue;
 				}
 
-				try
-				{
-					return val;
-				}
-				catch
-				{
-					return null;
-				}
+				return val;
 			}
 			catch
 			{
