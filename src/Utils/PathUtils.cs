@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -35,13 +36,13 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
         /// Measures free and total space of the drive that holds session.InstallFolder. availSpace
         /// stays 0 and install stays true.
         /// </summary>
-        public static bool CheckInstallFolderDiscSpace(Session session, Configuration configuration, out System.Collections.Generic.Dictionary<string, long> freeSpace, out System.Collections.Generic.Dictionary<string, long> totalSpace, out System.Collections.Generic.Dictionary<string, long> availSpace, out System.Collections.Generic.Dictionary<string, bool> valid, out System.Collections.Generic.Dictionary<string, bool> install)
+        public static bool CheckInstallFolderDiscSpace(Session session, Configuration configuration, out Dictionary<string, long> freeSpace, out Dictionary<string, long> totalSpace, out Dictionary<string, long> availSpace, out Dictionary<string, bool> valid, out Dictionary<string, bool> install)
         {
-            freeSpace = new System.Collections.Generic.Dictionary<string, long>() { { "total", 0 } };
-            totalSpace = new System.Collections.Generic.Dictionary<string, long>() { { "total", 0 } };
-            availSpace = new System.Collections.Generic.Dictionary<string, long>() { { "total", 0 } };
-            valid = new System.Collections.Generic.Dictionary<string, bool>() { { "total", true } };
-            install = new System.Collections.Generic.Dictionary<string, bool>() { { "total", true } };
+            freeSpace = new Dictionary<string, long>() { { "total", 0 } };
+            totalSpace = new Dictionary<string, long>() { { "total", 0 } };
+            availSpace = new Dictionary<string, long>() { { "total", 0 } };
+            valid = new Dictionary<string, bool>() { { "total", true } };
+            install = new Dictionary<string, bool>() { { "total", true } };
 
             var drive = CustomActionUtils.GetDriveFromFolder(session.InstallFolder);
 
@@ -51,7 +52,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 
             // The check is strictly greater. Free space exactly equal to
             // RequiredSpace.TotalInBytes counts as too little.
-            valid["total"] = ( freeSpace["total"] ) > configuration.RequiredSpace.TotalInBytes;
+            valid["total"] = freeSpace["total"] > configuration.RequiredSpace.TotalInBytes;
 
             // Each dictionary only ever holds the "total" key, so this returns the same value as
             // valid["total"].
@@ -145,7 +146,6 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
                 // In either case the path stays local.
                 return originalPath;
             }
-            var path = new DirectoryInfo(originalPath);
             // This is the part after the root, e.g. data\x from Z:\data\x, so it can be appended
             // to the share name.
             string pathRoot = Path.GetFullPath(originalPath).Substring(Path.GetPathRoot(originalPath).Length);
@@ -157,7 +157,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
         {
             var directoryInfo = new DirectoryInfo(directory);
             // A missing folder counts as not empty, so callers never delete what is not there.
-            return ( directoryInfo.Exists ) && ( ( !directoryInfo.GetDirectories("*", SearchOption.AllDirectories).Any() ) && ( !directoryInfo.GetFiles("*.*", SearchOption.AllDirectories).Any() ) );
+            return directoryInfo.Exists && !directoryInfo.GetDirectories("*", SearchOption.AllDirectories).Any() && !directoryInfo.GetFiles("*.*", SearchOption.AllDirectories).Any();
         }
 
         public static bool IsLocalPathAccessibleAndWriteable(string path)
@@ -252,7 +252,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
             var newFolder = folder.Replace(":", string.Empty)
                                   .Replace(@"\", string.Empty);
 
-            var localApplicationData = Directory.GetParent(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData))
+            var localApplicationData = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData))
                                                 .FullName;
             localApplicationData = Directory.GetParent(localApplicationData)
                                             .FullName
@@ -263,24 +263,24 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Utils
 
             // The parent of the System folder, e.g. c:\windows. It is lowercased here because it
             // is not passed through NormalizeFolder.
-            var windowsFolder = Directory.GetParent(System.Environment.GetFolderPath(Environment.SpecialFolder.System))
+            var windowsFolder = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.System))
                                          .FullName
                                          .ToLower();
 
-            var programFilesX64 = System.Environment.ExpandEnvironmentVariables("%ProgramW6432%");
-            var programFilesX86 = System.Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%");
+            var programFilesX64 = Environment.ExpandEnvironmentVariables("%ProgramW6432%");
+            var programFilesX86 = Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%");
 
             var systemDrivePath = Path.GetPathRoot(windowsFolder);
-            var desktopFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            var applicationDataFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var desktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            var applicationDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             var appDataFolder = Directory.GetParent(applicationDataFolder)
                                        .FullName;
-            var myDocumentsFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            var myComputerFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.MyComputer);
+            var myDocumentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            var myComputerFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyComputer);
 
-            var myDocumentsFolderData = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            var myMusicFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
-            var myPicturesFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            var myDocumentsFolderData = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            var myMusicFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+            var myPicturesFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 
             var tempFolder = Path.GetTempPath();
             var systemDriveTempFolder = Path.Combine(systemDrivePath, "temp");
