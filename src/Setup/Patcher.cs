@@ -214,7 +214,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
                                 // A target identical to the patch file is skipped entirely: no
                                 // copy, no progress beyond the message, no record in the installed
                                 // patches and no registry update.
-                                if (File.Exists(targetFile) && FileUtils.FilesAreEqual(file, targetFile))
+                                if (FileUtils.FilesAreEqual(file, targetFile))
                                 {
                                     this.backgroundWorker.ReportProgress(1, string.Format("Skipping {0} (already patched)...", Path.GetFileName(file)));
                                     LogUtils.LogInfo(string.Format("Skipping {0} (already patched)...", Path.GetFileName(file)));
