@@ -623,8 +623,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Internationalization
 
             foreach (KeyData kd in data["Strings"])
             {
-                // True when some property carries this key's name.
-                if (!properties.All(p => p.Name != kd.KeyName))
+                if (properties.Any(p => p.Name == kd.KeyName))
                 {
                     // These are the line-break markers a translator may write on a single INI
                     // line. The literal backslash sequence \r\n must be replaced before \n. For
