@@ -109,13 +109,11 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup {
         }
 
         public static Configuration AcquireFromServerInstallRegistry(string serverInstallFolder) {
-            var installFolder = serverInstallFolder;
-            if ((installFolder == null) || !Directory.Exists(installFolder)) {
+            if ((serverInstallFolder == null) || !Directory.Exists(serverInstallFolder)) {
                 return null;
             }
 
-            var configuration = new Configuration(false);
-            using (var stream = GeneralUtils.GenerateStreamFromString(File.ReadAllText(Path.Combine(installFolder, "install.registry")).DeserializeFromEncodedString<string>(true))) {
+            using (var stream = GeneralUtils.GenerateStreamFromString(File.ReadAllText(Path.Combine(serverInstallFolder, "install.registry")).DeserializeFromEncodedString<string>(true))) {
                 using (var reader = new StreamReader(stream)) {
                     var parser = new StreamIniDataParser();
                     return parser.ReadData(reader)["InstallSession"]["Configuration"].DeserializeFromEncodedString<Configuration>(true);
