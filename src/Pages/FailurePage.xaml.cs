@@ -67,8 +67,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Pages
             {
                 // Each error message becomes one paragraph separated by a blank line; an empty
                 // sequence gives an empty message, and a null sequence throws here.
-                var aggregatedException = string.Join("\r\n\r\n", errors.Select(p => p.Message).ToArray());
-                errorMessage = string.Format("{0}", aggregatedException);
+                errorMessage = string.Join("\r\n\r\n", errors.Select(p => p.Message).ToArray());
                 // In two's complement, -1 formats as "0xffffffff", a generic code used for every
                 // non-cancel failure.
                 ErrorCode = string.Format("0x{0:x8}", -1);
