@@ -1309,7 +1309,7 @@ namespace SolmeVik.ZenvaNex.DVD.Setup.Patcher.Setup
             sourceFolder = session.sourceFolder;
             tempFolder = session.tempFolder;
             installFolderNetworkServer = session.installFolderNetworkServer;
-            installFolderNetworkServerOriginal = session.InstallFolderNetworkServerOriginal;
+            installFolderNetworkServerOriginal = session.installFolderNetworkServerOriginal;
             temporaryNetworkClientInstallFolder = session.temporaryNetworkClientInstallFolder;
             installFolderNetworkServerUnc = session.installFolderNetworkServerUnc;
             removeUserSettingsUponUninstall = session.removeUserSettingsUponUninstall;
